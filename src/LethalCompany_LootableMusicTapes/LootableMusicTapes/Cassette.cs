@@ -1,8 +1,6 @@
 using GameNetcodeStuff;
 using UnityEngine;
-using Unity.Collections;
 using Unity.Netcode;
-using UnityEngine.SceneManagement;
 
 namespace LootableMusicTapes
 {

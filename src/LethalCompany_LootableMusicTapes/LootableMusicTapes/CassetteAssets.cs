@@ -1,6 +1,5 @@
 using BepInEx.Logging;
 using UnityEngine;
-using UnityEngine.Assertions;
 using static LethalLib.Modules.Levels;
 
 namespace LootableMusicTapes
