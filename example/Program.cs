@@ -28,11 +28,7 @@ foreach (var number in args.Length > 0 ? args.Select(int.Parse) : new[] { 0 })
     cassette.ItemActivate(true);
     Console.WriteLine("-- The player uses the Walkman and leaves it on for 3 seconds");
     walkman.ItemActivate(true);
-    for (int frame = 0; frame < 12; frame++)
-    {
-        Time.deltaTime = 0.25f;
-        walkman.Update();
-    }
+    Host.Frames(walkman, 12);
     Console.WriteLine("-- The player uses the Walkman again");
     walkman.ItemActivate(true);
     Console.WriteLine("-- The player grabs the cassette back");
@@ -61,6 +57,16 @@ public static class Host
         var item = spawned.GetComponent<T>();
         item.Start();
         return item;
+    }
+
+    // The host runs `count` frames of a quarter second each.
+    public static void Frames(GrabbableObject item, int count)
+    {
+        for (int frame = 0; frame < count; frame++)
+        {
+            Time.deltaTime = 0.25f;
+            item.Update();
+        }
     }
 
     public static PlayerControllerB Player(Vector3 cameraPosition)

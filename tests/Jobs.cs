@@ -159,7 +159,7 @@ public class Jobs
     {
         var (walkman, cassette, _) = Setup();
         string Noise(int times) => $"Noise at {walkman.transform.position}: range 16, loudness 0.9, times {times}, id 5";
-        string[] Frames(int count) => Capture(() => { for (int frame = 0; frame < count; frame++) { Time.deltaTime = 0.25f; walkman.Update(); } });
+        string[] Frames(int count) => Capture(() => Host.Frames(walkman, count));
         cassette.ItemActivate(true);
         walkman.ItemActivate(true);
         Assert.Equal(new[] { Noise(1), Noise(2) }, Frames(6));
