@@ -101,7 +101,10 @@ namespace UnityEngine
     public class Behaviour : Component { }
     public class MonoBehaviour : Behaviour { }
     public class ScriptableObject : Object { }
-    public class AudioClip : Object { }
+    public class AudioClip : Object
+    {
+        public float length;
+    }
     public class MeshRenderer : Component { }
     public class Camera : Behaviour { }
 

@@ -135,13 +135,16 @@ public class Jobs
     }
 
     [Fact]
-    public void UsingTheWalkmanPlaysTheSongAndUsingItAgainStopsIt()
+    public void UsingTheWalkmanPlaysTheSongUntilUsedAgainOrTheSongEnds()
     {
         var (walkman, cassette, _) = Setup(2);
         cassette.ItemActivate(true);
         Assert.Equal(new[] { "cassetteplayeritem plays walkman-play", "cassetteplayeritem plays stayinalive" }, Capture(() => walkman.ItemActivate(true)));
         Assert.True(walkman.isPlayingMusic);
         Assert.Equal(new[] { "cassetteplayeritem stops", "cassetteplayeritem plays walkman-stop" }, Capture(() => walkman.ItemActivate(true)));
+        Assert.False(walkman.isPlayingMusic);
+        walkman.ItemActivate(true);
+        Assert.Equal("cassetteplayeritem plays walkman-stop", Capture(() => Host.Frames(walkman, 4 * 180)).Last());
         Assert.False(walkman.isPlayingMusic);
     }
 

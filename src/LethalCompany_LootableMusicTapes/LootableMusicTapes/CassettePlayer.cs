@@ -28,6 +28,7 @@ namespace LootableMusicTapes
         public bool isPlayingMusic = false;
         private int timesPlayedWithoutTurningOff = 0;
         private float noiseInterval = 0f;
+        private float songTimeLeft = 0f;
         private bool isPlayPressed = false;
 
         // List containg all songs, both vanilla and modded. Accessible with static function AddNewSong() in LootableMusicTapesBase class.
@@ -245,6 +246,7 @@ namespace LootableMusicTapes
             {
                 audioSource.PlayOneShot(play);
                 audioSource.PlayOneShot(song);
+                songTimeLeft = song.length;
             }
             else if (isPlayingMusic)
             {
@@ -261,6 +263,14 @@ namespace LootableMusicTapes
             base.Update();
             if (isPlayingMusic)
             {
+                // Stop once the song has played to its end
+                songTimeLeft -= Time.deltaTime;
+                if (songTimeLeft <= 0f)
+                {
+                    StartMusic(false, false);
+                    return;
+                }
+
                 if (noiseInterval <= 0f)
                 {
                     noiseInterval = 1f;
