@@ -129,8 +129,7 @@ namespace LootableMusicTapes
         [ServerRpc(RequireOwnership = false)]
         public void InsertCassetteServerRpc(int songIndex)
         {
-            NetworkManager networkManager = NetworkManager;
-            if (networkManager == null || !networkManager.IsListening)
+            if (NetworkManager == null || !NetworkManager.IsListening)
             {
                 return;
             }
@@ -138,23 +137,18 @@ namespace LootableMusicTapes
             {
                 return;
             }
-            {
-                // Send to client to run the same method on their side
-                InsertCassetteClientRpc(songIndex);
-            }
+            // Send to client to run the same method on their side
+            InsertCassetteClientRpc(songIndex);
         }
 
         [ClientRpc]
         public void InsertCassetteClientRpc(int songIndex)
         {
-            NetworkManager networkManager = NetworkManager;
-            if (networkManager == null || !networkManager.IsListening)
+            if (NetworkManager == null || !NetworkManager.IsListening)
             {
                 return;
             }
-            {
-                InsertCassette(songIndex);
-            }
+            InsertCassette(songIndex);
         }
 
         private void EjectCassette()
@@ -187,28 +181,22 @@ namespace LootableMusicTapes
         [ServerRpc(RequireOwnership = false)]
         public void EjectCassetteServerRpc()
         {
-            NetworkManager networkManager = NetworkManager;
-            if (networkManager == null || !networkManager.IsListening)
+            if (NetworkManager == null || !NetworkManager.IsListening)
             {
                 return;
             }
-            {
-                // Tell clients to eject the cassette
-                EjectCassetteClientRpc();
-            }
+            // Tell clients to eject the cassette
+            EjectCassetteClientRpc();
         }
 
         [ClientRpc]
         public void EjectCassetteClientRpc()
         {
-            NetworkManager networkManager = NetworkManager;
-            if (networkManager == null || !networkManager.IsListening)
+            if (NetworkManager == null || !NetworkManager.IsListening)
             {
                 return;
             }
-            {
-                EjectCassette();
-            }
+            EjectCassette();
         }
         public override void ItemActivate(bool used, bool buttonDown = true)
         {
