@@ -34,7 +34,7 @@ namespace LootableMusicTapes
             {
                 return;
             }
-            if (!IsOwner) { return; };
+            if (!IsOwner) { return; }
 
             // Tries to insert cassette into walkman first
 

@@ -28,8 +28,6 @@ namespace LootableMusicTapes
         // Items
         public static GameObject cassettePlayerPrefab;
 
-        public LootableMusicTapesBase() { }
-
         // On awake
         private void Awake()
         {
